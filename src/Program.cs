@@ -64,7 +64,7 @@ namespace WebServiceClientGenerator
             string loadDll = args.Name;
             int pos = loadDll.IndexOf(",");
             if(pos != -1)loadDll = loadDll.Substring(0, pos);
-            string insertLoadDll = @".\"+loadDll+".dll";
+            string insertLoadDll = Path.Combine(".", loadDll + ".dll");
             Assembly myAssembly = Assembly.LoadFrom(insertLoadDll);
             return myAssembly;
         }
