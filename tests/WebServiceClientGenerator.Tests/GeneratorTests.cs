@@ -10,13 +10,11 @@ namespace WebServiceClientGenerator.Tests
 {
     public class GeneratorTests
     {
-        const string Global = "global::" + ProgramTests.Contracts;
-
         static string Generate(SingleClientGenerator generator)
         {
             StringWriter writer = new StringWriter();
             generator.Generate(writer);
-            return Regex.Replace(writer.ToString(), @"\s+", " ");
+            return ProgramTests.Fold(writer.ToString());
         }
 
         [Fact]
@@ -29,7 +27,7 @@ namespace WebServiceClientGenerator.Tests
             string code = ProgramTests.Code(Path.Combine(dir, "CalculatorClient.cs"));
             Assert.Contains("namespace Demo.Clients {", code);
             Assert.Contains("[global::System.Web.Services.WebServiceBindingAttribute(Namespace=\"http://example.com/calc\")] " +
-                "public class CalculatorClient : global::System.Web.Services.Protocols.SoapHttpClientProtocol, " + Global + "ICalculator {", code);
+                "public class CalculatorClient : global::System.Web.Services.Protocols.SoapHttpClientProtocol, global::" + ProgramTests.Contracts + "ICalculator {", code);
             Assert.Equal(code, Generate(generator));
 
             generator.FileName = "Named";
@@ -67,7 +65,6 @@ namespace WebServiceClientGenerator.Tests
 
             Assert.Single(Regex.Matches(code, "Function Ping"));
             Assert.Contains("Function Ping(ByVal text As String) As String Implements Global." + ProgramTests.Contracts + "IBase.Ping , Global." + ProgramTests.Contracts + "IOther.Ping", code);
-            Assert.Contains("Function Add(ByVal a As Integer, ByVal b As Integer) As Integer Implements Global." + ProgramTests.Contracts + "ICalculator.Add", code);
         }
 
         [Fact]

@@ -27,9 +27,14 @@ namespace WebServiceClientGenerator.Tests
         }
 
         // whitespace folded, so that generated line breaks don't matter
+        internal static string Fold(string code)
+        {
+            return Regex.Replace(code, @"\s+", " ");
+        }
+
         internal static string Code(string path)
         {
-            return Regex.Replace(File.ReadAllText(path), @"\s+", " ");
+            return Fold(File.ReadAllText(path));
         }
 
         static string Definition(string dir, string groups)
