@@ -196,8 +196,8 @@ namespace WebServiceClientGenerator {
 				AddMethodsToMap(methodMap, type);
 
 				// for each super interface of a type
-				foreach (Type subInterface in type.GetInterfaces()) {
-					AddMethodsToMap(methodMap, subInterface);
+				foreach (Type superInterface in type.GetInterfaces()) {
+					AddMethodsToMap(methodMap, superInterface);
 				}
 			}
 
@@ -237,7 +237,7 @@ namespace WebServiceClientGenerator {
 
 			bool voidReturn = method.ReturnType == typeof(void);
 
-			List<CodeVariableReferenceExpression> outVariables = new List<CodeVariableReferenceExpression>();
+			List<CodeVariableReferenceExpression> inVariables = new List<CodeVariableReferenceExpression>();
 			List<OutParam> inoutParams = new List<OutParam>();
 			foreach (MethodSignature.Parameter parameter in method.Parameters) {
 				CodeTypeReference type = CodeUtils.NewGlobalTypeReference(parameter.Type);
@@ -246,7 +246,7 @@ namespace WebServiceClientGenerator {
 					CodeUtils.DefineParameter(target, type, direction, parameter.Name);
 
 				if (direction != FieldDirection.Out) {
-					outVariables.Add(variable);
+					inVariables.Add(variable);
 				}
 
 				if (direction != FieldDirection.In) {
@@ -259,7 +259,7 @@ namespace WebServiceClientGenerator {
 			CodeMethodInvokeExpression invokeExpression =
 				new CodeMethodInvokeExpression(thisRef, "Invoke",
 					new CodePrimitiveExpression(method.Name),
-					new CodeArrayCreateExpression(_objectArrayType, outVariables.ToArray()));
+					new CodeArrayCreateExpression(_objectArrayType, inVariables.ToArray()));
 
 			CodeVariableReferenceExpression resultVariable = null;
 			if (voidReturn && inoutParams.Count == 0) {

@@ -273,7 +273,7 @@ namespace WebServiceClientGenerator {
             CheckArgumentNull(value, "value");
         }
 
-        internal static void CheckEmptyOrNullStringSetting(string value) {
+        internal static void CheckEmptyOrNullStringSetter(string value) {
             CheckStringArgumentEmptyOrNull(value, "value");
         }
 

@@ -33,8 +33,8 @@ namespace WebServiceClientGenerator
                 if (args.Length > 1)
                 {
                     targetSource = args[1];
-                    string provider = Path.GetExtension(targetSource);
-                    switch (provider)
+                    string extension = Path.GetExtension(targetSource);
+                    switch (extension)
                     {
                         case ".vb":
                             generator.CodeDomProvider = new Microsoft.VisualBasic.VBCodeProvider();
@@ -64,8 +64,8 @@ namespace WebServiceClientGenerator
             string loadDll = args.Name;
             int pos = loadDll.IndexOf(",");
             if(pos != -1)loadDll = loadDll.Substring(0, pos);
-            string insertLoadDll = Path.Combine(".", loadDll + ".dll");
-            Assembly myAssembly = Assembly.LoadFrom(insertLoadDll);
+            string dllPath = Path.Combine(".", loadDll + ".dll");
+            Assembly myAssembly = Assembly.LoadFrom(dllPath);
             return myAssembly;
         }
 

@@ -24,7 +24,7 @@ namespace WebServiceClientGenerator
             get { return _classNamespace; }
             set
             {
-                CodeUtils.CheckEmptyOrNullStringSetting(value);
+                CodeUtils.CheckEmptyOrNullStringSetter(value);
                 _classNamespace = value;
             }
         }
@@ -37,7 +37,7 @@ namespace WebServiceClientGenerator
             get { return _className; }
             set
             {
-                CodeUtils.CheckEmptyOrNullStringSetting(value);
+                CodeUtils.CheckEmptyOrNullStringSetter(value);
                 _className = value;
             }
         }
@@ -84,7 +84,7 @@ namespace WebServiceClientGenerator
             get { return _xmlNamespace; }
             set
             {
-                CodeUtils.CheckEmptyOrNullStringSetting(value);
+                CodeUtils.CheckEmptyOrNullStringSetter(value);
                 _xmlNamespace = value;
             }
         }

@@ -32,9 +32,9 @@ namespace WebServiceClientGenerator {
 
         public void Init()
         {
-            foreach(WebServiceClientGroup webClients in _clientgroupField )
+            foreach(WebServiceClientGroup group in _clientgroupField )
             {
-                webClients.Init();
+                group.Init();
             }
         }
 
@@ -81,7 +81,7 @@ namespace WebServiceClientGenerator {
 
         #endregion
 
-        #region IWebServiceCGonfig Members
+        #region IWebServiceConfig Members
 
         [XmlIgnore]
         public System.Collections.Generic.IEnumerable<IWebServiceGroupConfig> Groups
