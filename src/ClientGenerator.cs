@@ -125,10 +125,8 @@ namespace WebServiceClientGenerator {
 			CodeUtils.CheckStringArgumentEmptyOrNull(xmlNamespace, "xmlNamespace");
 			CodeUtils.CheckCollectionArgumentEmptyOrNull(interfaces, "interfaces");
 
-			CodeTypeReference typeWebService = _typeWebServiceBindingAttribute;
-
 			CodeAttributeDeclaration webServiceAttribute = 
-				new CodeAttributeDeclaration(typeWebService,
+				new CodeAttributeDeclaration(_typeWebServiceBindingAttribute,
 							new CodeAttributeArgument("Namespace",
 								new CodePrimitiveExpression(xmlNamespace)));
 

@@ -65,8 +65,7 @@ namespace WebServiceClientGenerator
             int pos = loadDll.IndexOf(",");
             if(pos != -1)loadDll = loadDll.Substring(0, pos);
             string dllPath = Path.Combine(".", loadDll + ".dll");
-            Assembly myAssembly = Assembly.LoadFrom(dllPath);
-            return myAssembly;
+            return Assembly.LoadFrom(dllPath);
         }
 
         static XmlReader Transform(string definitionFile, string xslFile)
